@@ -10,7 +10,6 @@ using System.Windows.Input;
 using LicenseWizard.Tools;
 using LicenseWizard.WibuLicenses;
 using Microsoft.Win32;
-using SupportTools.CmActandLicView;
 
 namespace LicenseWizard
 {

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using SupportTools;
 using System.IO;
 
 namespace LicenseWizard.LicenseLog

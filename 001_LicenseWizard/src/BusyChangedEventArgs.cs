@@ -1,0 +1,9 @@
+using System;
+
+namespace LicenseWizard
+{
+    public class BusyChangedEventArgs : EventArgs
+    {
+        public bool NewIsBusy { get; set; }
+    }
+}
