@@ -121,7 +121,7 @@ namespace LicenseWizard
 
             // The temp file is deleted and forgotten in both branches, so a later try extracts it
             // again.
-            if (MainData.DongleUpgradeTools.ApplyIupFile(m_TempIupFile, out var error))
+            if (!MainData.DongleUpgradeTools.ApplyIupFile(m_TempIupFile, out var error))
             {
                 dpy.SetError("Could not apply dongle update: " + error);
                 SafeDelete(m_TempIupFile);

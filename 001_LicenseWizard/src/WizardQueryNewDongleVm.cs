@@ -18,14 +18,14 @@ namespace LicenseWizard
             Header.Text = "Do You Have a New Dongle?";
             Button1Visibility = Visibility.Collapsed;
             Button2Visibility = Visibility.Collapsed;
-            ICommand yesCommand = new RelayCommand(GotoShipmentDetails, null);
-            ICommand noCommand = new RelayCommand(SkipShipmentDetails, null);
+            ICommand yesCommand = new RelayCommand(SkipShipmentDetails, null);
+            ICommand noCommand = new RelayCommand(GotoShipmentDetails, null);
             Content = new WizConYesNoCancelVm(yesCommand, noCommand, null);
         }
 
         /// <summary>
-        /// "Yes" completes with false and "No" with true, so callers must read the result as
-        /// whether to skip shipment details.
+        /// "Yes" (a new dongle is at hand) completes with true and skips the shipment details;
+        /// "No" completes with false, so the shipping address is gathered.
         /// </summary>
         protected void GotoShipmentDetails(object param)
         {
