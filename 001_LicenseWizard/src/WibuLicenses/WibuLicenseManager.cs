@@ -10,7 +10,7 @@ namespace LicenseWizard.WibuLicenses
     /// </summary>
     public class WibuLicenseManager
     {
-        public const string LocalServer = "localhost";
+        private const string c_LocalServer = "localhost";
         private const uint c_CmActLicenseMask = 130;
 
         private readonly CmRuntime m_Runtime = new CmRuntime();
@@ -110,7 +110,7 @@ namespace LicenseWizard.WibuLicenses
                 Mask = box.Mask,
                 Serial = box.Serial,
                 ContainerName = box.Name,
-                Server = new CmServer { IpAddress = box.Server ?? LocalServer }
+                Server = new CmServer { IpAddress = box.Server ?? c_LocalServer }
             };
         }
     }
