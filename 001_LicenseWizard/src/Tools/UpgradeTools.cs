@@ -56,11 +56,11 @@ namespace LicenseWizard.Tools
         /// </summary>
         public IEnumerable<CmContainer> GetLocalCmActContainers(WibuLicenseManager licMgr, AutoCreate addIfMissing)
         {
-            var containers = licMgr.ListAllCmContainers(false, new string[0])
-                .Where(container => GetKind(container.Mask) == LicenseKind.Software).ToList();
+            var all = licMgr.ListAllCmContainers(false, new[] { "-999" });
+            var containers = all.Where(container => !container.CreateAutomatically && GetKind(container.Mask) == LicenseKind.Software).ToList();
             if (containers.Count == 0 && addIfMissing == AutoCreate.FileContainer)
             {
-                containers.AddRange(licMgr.ListAllCmContainers(false, new[] { "-999" }).Take(1));
+                containers.Add(all[0]);
             }
 
             return containers;
