@@ -112,7 +112,7 @@ namespace LicenseWizard
         public void CreateLicenseRequest(CmContainer chosenCmContainer, AdditionalLicenseInfo moreInfo, string incaReqFileName)
         {
             var request = LicenseManager.CreateRequest(chosenCmContainer);
-            using (var archive = ZipFile.Open(incaReqFileName, ZipArchiveMode.Create))
+            using (var archive = new ZipArchive(File.Create(incaReqFileName), ZipArchiveMode.Create))
             {
                 WriteEntry(archive, chosenCmContainer + c_RequestExtension, request);
                 WriteEntry(archive, c_RequestInfoEntry, CreateRequestInfo(moreInfo));
@@ -139,7 +139,7 @@ namespace LicenseWizard
                     typeof(IShippingAddress).GetProperties().Select(p => new XAttribute(p.Name, p.GetValue(address) ?? string.Empty))));
             }
 
-            using (var archive = ZipFile.Open(incaReqFile, ZipArchiveMode.Create))
+            using (var archive = new ZipArchive(File.Create(incaReqFile), ZipArchiveMode.Create))
             {
                 archive.CreateEntryFromFile(dongleUpgrade.TempDurFile, dongleUpgrade.SerialToUpgrade + ".dur");
                 WriteEntry(archive, c_RequestInfoEntry, info);

@@ -59,6 +59,10 @@ namespace Security.Tests
             Assert.True(File.Exists(Path.Combine(CodeMeterDir, "130-2.xml")));
             Assert.Contains("Serial=\"2\"", ReadEntry(request, "130-2.WibuCmRaC"));
             Assert.Equal("<RequestInfo Name=\"Ann\" Company=\"ACME\" Remarks=\"urgent\" />", ReadEntry(request, "RequestInfo.xml"));
+
+            var second = mainData.HandleContainerAutoCreation(choice, new AdditionalLicenseInfo { Name = "Bob" });
+            mainData.CreateLicenseRequest(second, new AdditionalLicenseInfo { Name = "Bob" }, request);
+            Assert.Contains("Serial=\"3\"", ReadEntry(request, "130-3.WibuCmRaC"));
         }
 
         [Fact]

@@ -66,20 +66,20 @@ namespace Security.Tests
                 SerialToUpgrade = "4711", ExistingLicenseId = "L1", TempDurFile = durFile, NewDongle = newDongle,
                 AdditionalInfo = new AdditionalLicenseInfo { Name = "Ann", Company = "ACME" }
             };
-            var withDongle = PathOf("withDongle.zip");
-            mainData.PackageDongleUpdateRequest(mainData.DongleUpgrade, withDongle);
+            var request = PathOf("request.zip");
+            mainData.PackageDongleUpdateRequest(mainData.DongleUpgrade, request);
+
+            Assert.Contains("Serial=\"4711\"", ReadEntry(request, "4711.dur"));
+            Assert.Contains("Serial=\"5\"", ReadEntry(request, "3-5.WibuCmRaC"));
+            Assert.Contains("OldDongleSerial=\"4711\" ExistingLicenseId=\"L1\"", ReadEntry(request, "RequestInfo.xml"));
+            Assert.DoesNotContain("ShippingAddress", ReadEntry(request, "RequestInfo.xml"));
 
             mainData.DongleUpgrade.NewDongle = null;
             mainData.DongleUpgrade.ShippingAddress = new WizConGatherShippingInfoVm { Name = "Ann", City = "Bern" };
-            var withAddress = PathOf("withAddress.zip");
-            mainData.PackageDongleUpdateRequest(mainData.DongleUpgrade, withAddress);
+            mainData.PackageDongleUpdateRequest(mainData.DongleUpgrade, request);
             mainData.DongleUpgradeTools.SetUpgradeStarted("4711");
 
-            Assert.Contains("Serial=\"4711\"", ReadEntry(withDongle, "4711.dur"));
-            Assert.Contains("Serial=\"5\"", ReadEntry(withDongle, "3-5.WibuCmRaC"));
-            Assert.Contains("OldDongleSerial=\"4711\" ExistingLicenseId=\"L1\"", ReadEntry(withDongle, "RequestInfo.xml"));
-            Assert.Contains("City=\"Bern\"", ReadEntry(withAddress, "RequestInfo.xml"));
-            Assert.DoesNotContain("ShippingAddress", ReadEntry(withDongle, "RequestInfo.xml"));
+            Assert.Contains("City=\"Bern\"", ReadEntry(request, "RequestInfo.xml"));
             Assert.True(mainData.IsDongleUpgradeInProgress());
             Assert.Empty(mainData.GetUpgradableDongles());
         }
