@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace LicenseWizard
 {
@@ -54,6 +56,7 @@ namespace LicenseWizard
             try
             {
                 m_InstallerRunning = true;
+                ((IErrorDisplay)this).SetError(null);
 
                 var installerStart = new ProcessStartInfo()
                 {
@@ -79,10 +82,11 @@ namespace LicenseWizard
                     HandleInstallerDone();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure to start or watch the installer returns the step to its idle state
-                // so the user can retry.
+                // Any failure to start or watch the installer is shown and returns the step to its
+                // idle state so the user can retry.
+                ((IErrorDisplay)this).SetError("Could not run the runtime installer: " + ex.Message);
                 if (m_InstallerProcess != null)
                 {
                     m_InstallerProcess.Dispose();
@@ -99,20 +103,26 @@ namespace LicenseWizard
             return !m_InstallerRunning && !MainData.IsCodeMeterRuntimeInstalled();
         }
 
+        /// <summary>
+        /// The Exited event comes on a worker thread; the handling is queued on the UI dispatcher,
+        /// so it never runs at once with the check in InstallRuntime.
+        /// </summary>
         void HandleInstallerDone(object sender, EventArgs e)
         {
-            HandleInstallerDone();
+            Application.Current.Dispatcher.BeginInvoke(
+                DispatcherPriority.Normal,
+                new Action(HandleInstallerDone));
         }
 
         /// <summary>
-        /// Runs from the Exited event on a worker thread or directly from InstallRuntime; only the
+        /// Runs on the UI thread, from the Exited event or directly from InstallRuntime; only the
         /// call that sees an exited process clears the state.
         /// </summary>
         void HandleInstallerDone()
         {
             if (m_InstallerProcess == null)
             {
-                //Probably one of several suppressed calls, should never happen
+                //The other call, from the Exited event or from InstallRuntime, already cleared the state
                 m_InstallerRunning = false;
                 return;
             }
@@ -125,6 +135,7 @@ namespace LicenseWizard
 
             m_InstallerRunning = false;
             m_InstallerProcess.Exited -= HandleInstallerDone;
+            m_InstallerProcess.Dispose();
             m_InstallerProcess = null;
             // Asks WPF to re-evaluate CanInstallRuntime and CanContinue now that the installer has
             // finished.
