@@ -110,11 +110,12 @@ namespace LicenseWizard
             // none.
             var licId = m_LicenseInSelectedDongle.FirstOrDefault()?.LicenseId;
 
-            // The temp file exists before CreateDurFile runs and remains if it fails.
+            // The temp file exists before CreateDurFile runs and is deleted if it fails.
             var durFile = System.IO.Path.GetTempFileName();
 
             if (!MainData.DongleUpgradeTools.CreateDurFile(durFile, out var error))
             {
+                System.IO.File.Delete(durFile);
                 ((IErrorDisplay)this).SetError("Could not create an intermediate file that is required for the dongle upgrade: " + error);
                 return;
             }
