@@ -343,7 +343,7 @@ namespace LicenseWizard
 			catch (Exception exception)
 			{
 				performPage.SetActionFailed(exception);
-				performPage.SetError(string.Format(Properties.Resources.ProblemReadingUpdate, exception.Message));
+				performPage.SetError(string.Format(Properties.Resources.ProblemCreatingRequest, exception.Message));
 				await performPage.WaitForCloseAsync();
 
 				return false;
@@ -837,6 +837,7 @@ namespace LicenseWizard
 				{
 					// Cursor is derived from IsBusy and needs its own change notification.
 					OnPropertyChanged(nameof(Cursor));
+					OnIsBusyChanged(value);
 				}
 			}
 		}
