@@ -27,7 +27,7 @@ namespace LicenseWizard
 
 		/// <summary>
 		/// This is async void; an exception escaping here would reach the dispatcher. The catch
-		/// ends the run silently and leaves the window open.
+		/// shows the error, ends the run and leaves the window open.
 		/// </summary>
 		protected async void StartAndForget(MainVm mainVm)
 		{
@@ -37,9 +37,10 @@ namespace LicenseWizard
 
 				await mainVm.RunAsync(args);
 			}
-			catch (Exception )
+			catch (Exception ex)
 			{
 				// Note: Only expected exceptions are handled in the vm.
+				MessageBox.Show(this, ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 		}
 
@@ -82,6 +83,8 @@ namespace LicenseWizard
 				icon,
 				System.Windows.Int32Rect.Empty,
 				BitmapSizeOptions.FromEmptyOptions());
+			// The bitmap holds a copy, so the icon, loaded without LR_SHARED, is released here.
+			DestroyIcon(icon);
 
 			imgE.Source = bitmap;
 			imgE.Width = w;
@@ -92,5 +95,8 @@ namespace LicenseWizard
 
 		[DllImport("user32.dll")]
 		static extern IntPtr LoadImage(IntPtr hinst, string lpszName, uint uType, int cxDesired, int cyDesired, uint fuLoad);
+
+		[DllImport("user32.dll")]
+		static extern bool DestroyIcon(IntPtr hIcon);
 	}
 }
