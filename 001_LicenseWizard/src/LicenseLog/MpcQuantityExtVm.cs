@@ -19,8 +19,8 @@ namespace LicenseWizard.LicenseLog
         {
             m_Parent = parent;
             UpdateSubscription(ref m_MvCountLic, m_Parent.MvCount, "MvCount");
-            UpdateSubscription(ref m_CvCountLic, m_Parent.CvCount, "DvCount");
-            UpdateSubscription(ref m_DvCountLic, m_Parent.DvCount, "CvCount");
+            UpdateSubscription(ref m_CvCountLic, m_Parent.CvCount, "CvCount");
+            UpdateSubscription(ref m_DvCountLic, m_Parent.DvCount, "DvCount");
             UpdateSubscription(ref m_StepperCountLic, m_Parent.StepperCount, "StepperCount");
             UpdateSubscription(ref m_MonitorCountLic, m_Parent.MonitorCount, "MonitorCount");
         }
