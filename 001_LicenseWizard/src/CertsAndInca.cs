@@ -136,9 +136,8 @@ namespace LicenseWizard {
 				// listed thumbprints are lower case.
 				matchBySubName = matchBySubName.Where(c => stringComparer.Equals(thumbprint, c.Thumbprint));
 			}
-			var certificates = matchBySubName;
 			// Null when nothing matches, which VerifyCertificate records as not found.
-			return certificates.FirstOrDefault();
+			return matchBySubName.FirstOrDefault();
 		}
 	}
 

@@ -82,9 +82,8 @@ namespace LicenseWizard
 				// Only a DWORD value counts; a missing key, another type or a read failure shows
 				// the start page.
 				var hideStartpage = Registry.GetValue(RegistryKeyName, RegistryHideStartPageValue, null);
-				if (hideStartpage is int)
+				if (hideStartpage is int hideIt)
 				{
-					int hideIt = (int)hideStartpage;
 					return hideIt != 0;
 				}
 			}
@@ -127,15 +126,6 @@ namespace LicenseWizard
 		/// <returns></returns>
 		private WizardBaseVm GetFirstDesignTimeStep(IMainData mainData)
 		{
-			var test = mainData.LicenseManager;
-
-			AdditionalLicenseInfo requestInfo = new AdditionalLicenseInfo
-			{
-				Name = "<name>",
-				Company="<company>",
-				Other="<Further remarks>"
-			};
-
 			var check = new CertificateChecker();
 			check.CollectRequiredCertificateData(MainData.GetCurrentVersion());
 			check.VerifyCertificates();

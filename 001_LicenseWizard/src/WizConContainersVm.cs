@@ -42,7 +42,7 @@ namespace LicenseWizard {
 			try {
 				// Unless only existing containers are wanted, "-999" is passed as an extra first
 				// code.
-				string[] extraCodes = m_OnlyShowExisting ? new string[0] {} : new[] {"-999"};
+				string[] extraCodes = m_OnlyShowExisting ? new string[0] : new[] {"-999"};
 				var allContainers = m_LicenseManager.ListAllCmContainers(include: Constants.IncludeRemoteServers, addFirstCodes: extraCodes);
 				if (m_KindFilter != LicenseKind.All) {
 					allContainers = allContainers.Where(container => m_UpgradeTools.CheckKind(container, m_KindFilter)).ToArray();

@@ -23,8 +23,7 @@ namespace LicenseWizard
                 "Welcome to the Syverio Digital License Wizard." + "\r\n" +
                 "The wizard helps you manage the licenses for the Syverio Digital applications." + "\r\n" +
                 "Press \"Start\" to continue.";
-            var hdr = "Welcome!";
-            Header.Text = hdr;
+            Header.Text = "Welcome!";
             Content = new WizConSimpleVm()
             {
                 Text1 = start
