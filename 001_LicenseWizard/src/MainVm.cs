@@ -441,10 +441,10 @@ namespace LicenseWizard
 			// Each menu round starts from a fresh data object, so nothing from an earlier action
 			// carries over.
 			ResetMainData(new MainData());
-			var selectPrev = new WizardMenuVm(m_WizardManager, m_MainData);
-			SetCurrentStep(selectPrev);
+			var menuPage = new WizardMenuVm(m_WizardManager, m_MainData);
+			SetCurrentStep(menuPage);
 
-			MainActions nextStep = await selectPrev.WaitForUserSelectionAsync();
+			MainActions nextStep = await menuPage.WaitForUserSelectionAsync();
 			switch (nextStep)
 			{
 				case MainActions.ViewLicenses:

@@ -47,8 +47,8 @@ namespace LicenseWizard
         {
             var vm = Content as WizConSimpleVm;
 
-            string linkText = vm?.LinkUrl1;
-            return !string.IsNullOrEmpty(linkText);
+            string linkUrl = vm?.LinkUrl1;
+            return !string.IsNullOrEmpty(linkUrl);
 
 
         }

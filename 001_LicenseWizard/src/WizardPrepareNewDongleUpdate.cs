@@ -50,10 +50,10 @@ namespace LicenseWizard
         void Rescan(object obj)
         {
             var mgr = MainData.LicenseManager;
-            var dngs = MainData.DongleUpgradeTools.GetLocalCmDongles(mgr);
+            var dongles = MainData.DongleUpgradeTools.GetLocalCmDongles(mgr);
             // Dongles are matched as "mask-serial", for example mask 3 and serial 1234 give
             // "3-1234", which must equal the expected serial exactly.
-            m_HaveNewDongle = dngs.Any(d => string.Equals(m_NewDongleSerial, $"{d.Mask}-{d.Serial}"));
+            m_HaveNewDongle = dongles.Any(d => string.Equals(m_NewDongleSerial, $"{d.Mask}-{d.Serial}"));
             OnPropertyChanged(nameof(NotFoundVisibility));
             OnPropertyChanged(nameof(FoundVisibility));
             CommandManager.InvalidateRequerySuggested();

@@ -78,12 +78,12 @@ namespace LicenseWizard
 
             m_SelectedIndex = index;
 
-            var newSerial = m_OldSerials[index];
-            var licsInNewDongle = MainData.DongleUpgradeTools.GetLicensesInDongle(newSerial);
+            var selectedSerial = m_OldSerials[index];
+            var licsInSelectedDongle = MainData.DongleUpgradeTools.GetLicensesInDongle(selectedSerial);
 
             m_LicenseInSelectedDongle.Clear();
 
-            foreach (var lic in licsInNewDongle)
+            foreach (var lic in licsInSelectedDongle)
             {
                 m_LicenseInSelectedDongle.Add(new DongleLicenseVm(lic));
             }
